@@ -34,6 +34,12 @@ public class DatabaseServiceTests : IDisposable
 
         var ids = db.GetAppointments().Select(x => x.Id);
         Assert.Equal(ids, new DatabaseService().GetAppointments().Select(x => x.Id));
+
+        db.GetAppointments().ForEach(x => db.DeleteAppointment(x.Id));
+        var kept = db.AddOrUpdateCustomer("Deniz Yıldız")!;
+        var reopened = new DatabaseService();
+        Assert.Empty(reopened.GetAppointments());
+        Assert.Contains(reopened.GetCustomers(), x => x.Id == kept.Id);
     }
 
     [Fact]
@@ -69,13 +75,15 @@ public class DatabaseServiceTests : IDisposable
     }
 
     [Fact]
-    public void ConflictCountsOnlyActiveOverlapsOnTheSameDay()
+    public void ConflictCountsOnlyActiveOverlappingSlots()
     {
         var db = new DatabaseService();
         var slot = _day.AddHours(10);
         var booked = Book(db, slot, duration: 60);
         Book(db, slot.AddHours(3), "Iptal");
         Book(db, slot.AddHours(5), "Gelmedi");
+        Book(db, slot.AddHours(6));
+        Book(db, _day.AddHours(23.5), duration: 60);
 
         Assert.True(db.HasConflict(slot.AddMinutes(45)));
         Assert.False(db.HasConflict(slot.AddMinutes(60)));
@@ -83,6 +91,8 @@ public class DatabaseServiceTests : IDisposable
         Assert.False(db.HasConflict(slot.AddDays(1)));
         Assert.False(db.HasConflict(slot.AddHours(3)));
         Assert.False(db.HasConflict(slot.AddHours(5)));
+        Assert.False(db.HasConflict(slot.AddHours(6.5), 60));
+        Assert.True(db.HasConflict(_day.AddDays(1)));
     }
 
     [Fact]
@@ -124,7 +134,7 @@ public class DatabaseServiceTests : IDisposable
         var added = db.AddOrUpdateCustomer("  Deniz Yıldız ", " 0530 123 45 67 ", "deniz@example.com")!;
         Assert.Equal(("Deniz Yıldız", "0530 123 45 67"), (added.FullName, added.Phone));
 
-        var again = db.AddOrUpdateCustomer("deniz yıldız", "0530 000 00 00", " ")!;
+        var again = db.AddOrUpdateCustomer(" deniz yıldız ", "0530 000 00 00", " ")!;
         Assert.Equal(added.Id, again.Id);
 
         var stored = Assert.Single(db.GetCustomers(), x => x.Id == added.Id);

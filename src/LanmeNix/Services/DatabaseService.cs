@@ -24,12 +24,13 @@ public class DatabaseService
 
         _appointmentsFile = Path.Combine(DataDirectory, "appointments.json");
         _customersFile = Path.Combine(DataDirectory, "customers.json");
+        var firstRun = !File.Exists(_appointmentsFile) && !File.Exists(_customersFile);
 
         EnsureJsonFile(_appointmentsFile);
         EnsureJsonFile(_customersFile);
 
         // Seed demo data on first run
-        SeedDemoData();
+        if (firstRun) SeedDemoData();
     }
 
     private void SeedDemoData()
@@ -96,8 +97,8 @@ public class DatabaseService
             x.Id != excludeId &&
             !string.Equals(x.Status, "Iptal", StringComparison.OrdinalIgnoreCase) &&
             !string.Equals(x.Status, "Gelmedi", StringComparison.OrdinalIgnoreCase) &&
-            x.AppointmentDate.Date == appointmentDate.Date &&
-            Math.Abs((x.AppointmentDate - appointmentDate).TotalMinutes) < Math.Max(x.DurationMinutes, durationMinutes));
+            x.AppointmentDate < appointmentDate.AddMinutes(durationMinutes) &&
+            appointmentDate < x.AppointmentDate.AddMinutes(x.DurationMinutes));
     }
 
     public void UpdateAppointmentStatus(string id, string newStatus)
@@ -126,7 +127,7 @@ public class DatabaseService
     public Customer? AddOrUpdateCustomer(string fullName, string phone = "", string email = "", string notes = "", string sector = "")
     {
         var list = GetCustomers();
-        var existing = list.FirstOrDefault(x => string.Equals(x.FullName, fullName, StringComparison.OrdinalIgnoreCase));
+        var existing = list.FirstOrDefault(x => string.Equals(x.FullName, fullName.Trim(), StringComparison.OrdinalIgnoreCase));
         if (existing != null)
         {
             if (!string.IsNullOrWhiteSpace(phone)) existing.Phone = phone;
